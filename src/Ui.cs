@@ -7,6 +7,39 @@ using System.Security.Principal;
 using System.Windows.Forms;
 
 // ── Brand and shared chrome ─────────────────────────────────────────────────
+// Colours and rounded boxes shared by the logo, the preview and the window.
+internal static class Palette
+{
+    internal static readonly Color Background = Color.FromArgb(12, 20, 35);
+    internal static readonly Color Panel = Color.FromArgb(20, 33, 54);
+    internal static readonly Color Border = Color.FromArgb(54, 75, 103);
+    internal static readonly Color Muted = Color.FromArgb(133, 153, 181);
+    internal static readonly Color Accent = Color.FromArgb(255, 219, 66);
+
+    internal static GraphicsPath Rounded(float x, float y, float width, float height, float radius)
+    {
+        float d = radius * 2;
+        GraphicsPath path = new GraphicsPath();
+        path.AddArc(x, y, d, d, 180, 90);
+        path.AddArc(x + width - d, y, d, d, 270, 90);
+        path.AddArc(x + width - d, y + height - d, d, d, 0, 90);
+        path.AddArc(x, y + height - d, d, d, 90, 90);
+        path.CloseFigure();
+        return path;
+    }
+
+    internal static void Box(Graphics g, Color fill, Color border, float x, float y, float width, float height, float radius)
+    {
+        using (GraphicsPath path = Rounded(x, y, width, height, radius))
+        using (SolidBrush brush = new SolidBrush(fill))
+        using (Pen pen = new Pen(border))
+        {
+            g.FillPath(brush, path);
+            g.DrawPath(pen, path);
+        }
+    }
+}
+
 // The mark: an arrow pointing at a bar on a rounded yellow square, drawn as
 // vectors on a 48-unit grid scaled to the control.
 internal sealed class BrandMark : Control
@@ -392,6 +425,8 @@ internal sealed class ResizeGrip : Form
         AccessibleName = "Drag to resize taskbar";
         FormBorderStyle = FormBorderStyle.None;
         ShowInTaskbar = false; TopMost = true; AutoScaleMode = AutoScaleMode.None;
+        // Follow places the strip itself; the default start position would move it on first show.
+        StartPosition = FormStartPosition.Manual;
         BackColor = Color.FromArgb(41, 64, 75); Cursor = Cursors.SizeWE;
         flush.Tick += (s, e) =>
         {
@@ -492,6 +527,73 @@ internal sealed class ResizeGrip : Form
         // Clearing dragging first stops a late capture change or flush from acting during
         // disposal.
         if (disposing) { dragging = false; flush.Dispose(); }
+        base.Dispose(disposing);
+    }
+}
+
+// The main window: logo, title, the desktop preview with a button per edge
+// below it, and a status line. A timer keeps the preview and the grip on the
+// taskbar, so moves made elsewhere and a running resize are followed.
+internal sealed class MainWindow : Form
+{
+    private readonly Preferences prefs = Preferences.Load();
+    private readonly EdgePreview preview = new EdgePreview { Bounds = new Rectangle(20, 84, 636, 228) };
+    private readonly Label status = new Label { Bounds = new Rectangle(20, 372, 636, 20), ForeColor = Palette.Muted, Text = "Click an edge of the picture or a button to move the taskbar." };
+    private readonly Timer follow = new Timer { Interval = 250 };
+    private readonly ResizeGrip grip;
+
+    internal MainWindow()
+    {
+        Text = "Taskbar edge";
+        FormBorderStyle = FormBorderStyle.FixedSingle; MaximizeBox = false;
+        BackColor = Palette.Background; ForeColor = Color.White;
+        ClientSize = new Size(676, 404);
+        grip = new ResizeGrip(prefs, () => { prefs.Save(); status.Text = "Width saved."; }, message => status.Text = message);
+        Controls.Add(new BrandMark { Bounds = new Rectangle(20, 16, 52, 52) });
+        Controls.Add(new Label { Text = "Taskbar position", Bounds = new Rectangle(88, 28, 400, 30), Font = new Font("Segoe UI", 15f) });
+        Controls.Add(preview);
+        Controls.Add(status);
+        preview.EdgeSelected += MoveTo;
+        string[] edges = { "Left", "Top", "Bottom", "Right" };
+        for (int i = 0; i < edges.Length; i++)
+        {
+            string edge = edges[i];
+            Button button = new Button { Text = edge, Bounds = new Rectangle(20 + i * 162, 324, 150, 32), FlatStyle = FlatStyle.Flat, BackColor = Palette.Panel };
+            button.FlatAppearance.BorderColor = Palette.Border;
+            button.Click += (s, e) => MoveTo(edge);
+            Controls.Add(button);
+        }
+        follow.Tick += (s, e) => Follow();
+        Follow();
+        follow.Start();
+    }
+
+    private void MoveTo(string edge)
+    {
+        try
+        {
+            Backend.Move(prefs, edge);
+            status.Text = "Taskbar moved to the " + edge.ToLowerInvariant() + " edge.";
+        }
+        catch (Exception x) { status.Text = "Could not move: " + x.Message; }
+        Follow();
+    }
+
+    private void Follow()
+    {
+        try
+        {
+            Backend.TaskbarInfo bar = Backend.Taskbar();
+            preview.Position = bar.Position;
+            // The grip belongs on side bars only.
+            if (bar.Position == "Left" || bar.Position == "Right") grip.Follow(bar); else grip.Hide();
+        }
+        catch (Exception x) { status.Text = x.Message; }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) { follow.Dispose(); grip.Dispose(); }
         base.Dispose(disposing);
     }
 }
