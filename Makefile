@@ -12,9 +12,9 @@ stubs/lib%.so: stubs/shell.c
 build: $(STUBS)
 	dotnet build src/TaskbarEdge.csproj -nologo -v q
 
+# A home of their own keeps the tests' saved settings out of the user's.
 test: $(STUBS)
 	dotnet build tests/Tests.csproj -nologo -v q
-	# A home of their own keeps the tests' saved settings out of the user's.
 	HOME=$(CURDIR)/tests/bin $(SHELL_STUB) xvfb-run -a -s "-screen 0 1280x1024x24" mono $(RUNNER) tests/bin/Debug/net48/Tests.dll -parallel none
 
 run: build
