@@ -101,14 +101,14 @@ internal sealed class PreviewMotion
             middle = (low + high) / 2;
             // The x curve rises monotonically from 0 to 1, so bisection converges. 18 halvings pin
             // the parameter to within 2^-18 (about 0.000004).
-            if (CubicBezier(middle) < progress) low = middle; else high = middle;
+            if (CurveX(middle) < progress) low = middle; else high = middle;
         }
         // The y curve is evaluated at the solved parameter. Its control values are 0.1 and 1, and
         // the x curve's are 0.25 and 0.25.
         return (float)(3 * (1 - middle) * (1 - middle) * middle * 0.1 + 3 * (1 - middle) * middle * middle + middle * middle * middle);
     }
 
-    private static double CubicBezier(double t) { return 3 * (1 - t) * (1 - t) * t * 0.25 + 3 * (1 - t) * t * t * 0.25 + t * t * t; }
+    private static double CurveX(double t) { return 3 * (1 - t) * (1 - t) * t * 0.25 + 3 * (1 - t) * t * t * 0.25 + t * t * t; }
 
     internal PreviewFrame Sample(double now)
     {
@@ -356,12 +356,12 @@ internal sealed class EdgePreview : Control
 
         // Mid-transition, while the bar is thicker than its settled 34 pixels,
         // its fill becomes more transparent.
-        float warmth = Math.Min(1f, Math.Max(0f, (Math.Min(bar.Width, bar.Height) - 34f) / 40f));
-        // This value goes into the fill's alpha. A settled 34-pixel bar gives warmth 0 and alpha
-        // 255. A bar at least 74 thick gives warmth 1 and alpha 175. A thickness of 54 gives
-        // warmth 0.5 and alpha 215.
-        int blue = (int)(255 - warmth * 80);
-        Palette.Box(g, Color.FromArgb(blue, 15, 23, 40), Color.FromArgb(105, 155, 222), bar.X, bar.Y, bar.Width, bar.Height, 6);
+        float swell = Math.Min(1f, Math.Max(0f, (Math.Min(bar.Width, bar.Height) - 34f) / 40f));
+        // This value goes into the fill's alpha. A settled 34-pixel bar gives swell 0 and alpha
+        // 255. A bar at least 74 thick gives swell 1 and alpha 175. A thickness of 54 gives
+        // swell 0.5 and alpha 215.
+        int alpha = (int)(255 - swell * 80);
+        Palette.Box(g, Color.FromArgb(alpha, 15, 23, 40), Color.FromArgb(105, 155, 222), bar.X, bar.Y, bar.Width, bar.Height, 6);
         for (int i = 0; i < 4; i++) DrawIcon(g, frame.Icons[i], i);
         using (Font small = new Font("Segoe UI", 8, FontStyle.Regular, GraphicsUnit.Pixel))
         using (SolidBrush bright = new SolidBrush(Color.FromArgb(228, 237, 251)))
