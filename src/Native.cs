@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 // The Win32 calls that read and place the taskbar and poll the keyboard.
 internal static class Native
@@ -22,7 +23,7 @@ internal static class Native
     }
 
     [DllImport("user32.dll")]
-    internal static extern short GetAsyncKeyState(int key);
+    internal static extern short GetAsyncKeyState(Keys key);
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
     internal static extern IntPtr FindWindowW(string className, string windowName);

@@ -337,7 +337,7 @@ internal sealed class EdgePreview : Control
         using (SolidBrush line = new SolidBrush(Color.FromArgb(163, 191, 210))) g.FillRectangle(line, window.X + 121, window.Y + 95, 78, 4);
 
         // The R mark and arrow in the window's left well.
-        Palette.Box(g, Color.FromArgb(255, 219, 66), Color.FromArgb(255, 230, 129), window.X + 18, window.Y + 40, 83, 66, 3);
+        Palette.Box(g, Palette.Accent, Color.FromArgb(255, 230, 129), window.X + 18, window.Y + 40, 83, 66, 3);
         using (Font large = new Font("Segoe UI", 55, FontStyle.Bold, GraphicsUnit.Pixel))
         using (SolidBrush dark = new SolidBrush(Palette.Background)) g.DrawString("R", large, dark, window.X + 26, window.Y + 37);
         using (Font arrow = new Font("Segoe UI", 21, FontStyle.Bold, GraphicsUnit.Pixel))
@@ -389,12 +389,12 @@ internal sealed class EdgePreview : Control
         }
         if (index == 0) using (SolidBrush blue = new SolidBrush(Color.FromArgb(133, 186, 255)))
                 for (int i = 0; i < 2; i++) for (int j = 0; j < 2; j++) g.FillRectangle(blue, x + 4 + i * 6, y + 4 + j * 6, 4.5f, 4.5f);
-        else if (index == 1) using (SolidBrush folder = new SolidBrush(Color.FromArgb(255, 219, 66)))
+        else if (index == 1) using (SolidBrush folder = new SolidBrush(Palette.Accent))
             { g.FillRectangle(folder, x + 3, y + 6, 12, 8); g.FillRectangle(folder, x + 3, y + 4, 6, 3); }
         else if (index == 2) using (Pen accent = new Pen(Color.FromArgb(137, 219, 202), 2))
             { g.DrawEllipse(accent, x + 4, y + 4, 10, 10); g.DrawArc(accent, x + 7, y + 7, 5, 5, 0, 260); }
-        else using (SolidBrush yellow = new SolidBrush(Color.FromArgb(255, 219, 66)))
-            { g.FillPolygon(yellow, new[] { new PointF(x + 3, y + 7), new PointF(x + 8, y + 7), new PointF(x + 8, y + 4), new PointF(x + 13, y + 9), new PointF(x + 8, y + 14), new PointF(x + 8, y + 11), new PointF(x + 3, y + 11) }); using (SolidBrush bar = new SolidBrush(Color.FromArgb(255, 219, 66))) g.FillRectangle(bar, x + 14, y + 4, 1.5f, 10); }
+        else using (SolidBrush yellow = new SolidBrush(Palette.Accent))
+            { g.FillPolygon(yellow, new[] { new PointF(x + 3, y + 7), new PointF(x + 8, y + 7), new PointF(x + 8, y + 4), new PointF(x + 13, y + 9), new PointF(x + 8, y + 14), new PointF(x + 8, y + 11), new PointF(x + 3, y + 11) }); g.FillRectangle(yellow, x + 14, y + 4, 1.5f, 10); }
     }
 }
 
@@ -432,7 +432,7 @@ internal sealed class ResizeGrip : Form
         {
             // The key is polled on each tick because the grip is shown without activation and gets
             // no keyboard focus. A press cancels the drag.
-            if ((Native.GetAsyncKeyState(0x1B) & 0x8000) != 0) { EndDrag(true); return; }
+            if ((Native.GetAsyncKeyState(Keys.Escape) & 0x8000) != 0) { EndDrag(true); return; }
             FlushWidth();
         };
     }
